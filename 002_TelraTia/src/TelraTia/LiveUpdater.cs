@@ -170,7 +170,7 @@ namespace TelraTia
                     {
                         pathToCreate = directoryName + "\\" + ent.Name;
                         pathToCreate = pathToCreate.Replace("\\ ", "\\");
-                        string baseFullPath = Path.GetFullPath(directoryName).TrimEnd('\\') + "\\";
+                        string baseFullPath = Path.GetFullPath(directoryName).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                         pathToCreate = Path.GetFullPath(pathToCreate);
                         if (!pathToCreate.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
                             continue;
