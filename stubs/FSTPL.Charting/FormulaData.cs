@@ -42,7 +42,11 @@ namespace FSTPL.Charting
         {
             double[] result = new double[Math.Max(A.Data.Length, B.Data.Length)];
             for (int i = 0; i < result.Length; i++)
-                result[i] = Op(A.Data[A.Data.Length == 1 ? 0 : i], B.Data[B.Data.Length == 1 ? 0 : i]);
+            {
+                double a = A.Data[A.Data.Length == 1 ? 0 : i], b = B.Data[B.Data.Length == 1 ? 0 : i];
+                // A bar with no value (NaN), such as one before a moving average has N bars, stays without one.
+                result[i] = double.IsNaN(a) || double.IsNaN(b) ? double.NaN : Op(a, b);
+            }
             return new FormulaData(result);
         }
     }
