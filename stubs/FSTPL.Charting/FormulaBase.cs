@@ -30,7 +30,7 @@ namespace FSTPL.Charting
         // Sets a parameter by name, as the host does; a formula without such a parameter is left as it is.
         public void SetParam(string Name, string Value)
         {
-            var field = GetType().GetField(Name.ToUpperInvariant());
+            System.Reflection.FieldInfo field = GetType().GetField(Name.ToUpperInvariant());
             if (field != null)
                 field.SetValue(this, double.Parse(Value, CultureInfo.InvariantCulture));
         }
