@@ -61,7 +61,7 @@ namespace TelraTia
                 {
                     try
                     {
-                        Directory.Delete(sDir);
+                        Directory.Delete(sDir, true);
                     }
                     catch (Exception EX)
                     {
@@ -142,16 +142,21 @@ namespace TelraTia
         private void oBgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             Thread.Sleep(1000);
-            lblPercentage.Text = "";
-            progressBar1.Value = 0;
-            
-            richTextBox1.AppendText("Updating system, Please wait...\n");
-            richTextBox1.AppendText("===========================================\n");
-            richTextBox1.Refresh();System.Windows.Forms.Application.DoEvents();
+            this.Invoke((MethodInvoker)delegate
+            {
+                lblPercentage.Text = "";
+                progressBar1.Value = 0;
 
+                richTextBox1.AppendText("Updating system, Please wait...\n");
+                richTextBox1.AppendText("===========================================\n");
+                richTextBox1.Refresh();System.Windows.Forms.Application.DoEvents();
+            });
+
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream zipinputstream = null;
+            System.IO.FileStream streamWriter = null;
             try
             {
-                ICSharpCode.SharpZipLib.Zip.ZipInputStream zipinputstream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(sFileWithFullPath));
+                zipinputstream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(sFileWithFullPath));
 
                 ICSharpCode.SharpZipLib.Zip.ZipEntry ent;                
                 string sFlag = string.Empty;
@@ -178,7 +183,7 @@ namespace TelraTia
                         if (!Directory.Exists(directoryNamez))
                             Directory.CreateDirectory(directoryNamez);
 
-                        System.IO.FileStream streamWriter = System.IO.File.Create(pathToCreate);
+                        streamWriter = System.IO.File.Create(pathToCreate);
 
                         int size = 5048;
                         byte[] data = new byte[5048];
@@ -209,10 +214,19 @@ namespace TelraTia
             }
             catch (Exception ex)
             {
-                richTextBox1.AppendText("Error In Updating system : " + ex.Message + "\n");
-                richTextBox1.AppendText("===========================================\n");
-                richTextBox1.Refresh();System.Windows.Forms.Application.DoEvents();
+                this.Invoke((MethodInvoker)delegate
+                {
+                    richTextBox1.AppendText("Error In Updating system : " + ex.Message + "\n");
+                    richTextBox1.AppendText("===========================================\n");
+                    richTextBox1.Refresh();System.Windows.Forms.Application.DoEvents();
+                });
                 clsErrorWrite.WriteLogFiles(ex);
+                e.Result = ex;
+            }
+            finally
+            {
+                if (streamWriter != null) streamWriter.Close();
+                if (zipinputstream != null) zipinputstream.Close();
             }
         }
         public static void CopyAll(DirectoryInfo source, DirectoryInfo target)
@@ -231,7 +245,7 @@ namespace TelraTia
                     {
                         fi.CopyTo(Path.Combine(target.ToString(), fi.Name), true);
                     }
-                    catch { }
+                    catch (Exception ex) { clsErrorWrite.WriteLogFiles(ex); }
                 }
                 // Copy each subdirectory using recursion.
                 foreach (DirectoryInfo diSourceSubDir in source.GetDirectories())
@@ -252,8 +266,11 @@ namespace TelraTia
             try
             {
                 System.Windows.Forms.Application.DoEvents();
-                richTextBox1.AppendText("Operation completed successfully ...\n");
-                richTextBox1.AppendText("===========================================\n");
+                if (e.Error == null && e.Result == null)
+                {
+                    richTextBox1.AppendText("Operation completed successfully ...\n");
+                    richTextBox1.AppendText("===========================================\n");
+                }
                 richTextBox1.Refresh();System.Windows.Forms.Application.DoEvents();
 
                 Thread.Sleep(2000);
