@@ -86,13 +86,13 @@ internal class clsErrorWrite
                     try
                     {
                         LogWrite.WriteLine("+++============================+++");
-                        LogWrite.WriteLine("Method : " + sMethodName + " " + E.TargetSite.Name + " || Date : " + string.Format("{0:MMM dd hh:mm:ss fff tt}", DateTime.Now));
+                        LogWrite.WriteLine("Method : " + sMethodName + " " + (E.TargetSite != null ? E.TargetSite.Name : "") + " || Date : " + string.Format("{0:MMM dd hh:mm:ss fff tt}", DateTime.Now));
                         LogWrite.WriteLine("Message : " + E.Message);
 
-                        if (E.StackTrace.ToLower().LastIndexOf("\\") >= 0)
+                        if (E.StackTrace != null && E.StackTrace.ToLower().LastIndexOf("\\") >= 0)
                             LogWrite.WriteLine("Line : " + E.StackTrace.Substring(E.StackTrace.LastIndexOf("\\") + 1, (E.StackTrace.Length - (E.StackTrace.LastIndexOf("\\") + 1))).Replace(".cs", ""));
-                        else if (E.StackTrace.ToLower().LastIndexOf("at ") > -1)
-                            LogWrite.WriteLine("Line : " + E.StackTrace.Substring(E.StackTrace.LastIndexOf("at ") + 1, (E.StackTrace.Length - (E.StackTrace.LastIndexOf("at ") + 1))));
+                        else if (E.StackTrace != null && E.StackTrace.ToLower().LastIndexOf("at ") > -1)
+                            LogWrite.WriteLine("Line : " + E.StackTrace.Substring(E.StackTrace.LastIndexOf("at ") + 3, (E.StackTrace.Length - (E.StackTrace.LastIndexOf("at ") + 3))));
                         else
                         {
                             LogWrite.WriteLine("Details : " + E.StackTrace);
@@ -108,7 +108,11 @@ internal class clsErrorWrite
         }
         catch (Exception ex)
         { }
+        finally
+        { if (LogWrite != null) LogWrite.Close(); }
         Interlocked.Exchange(ref iErrorWrite, 0);
+        if (LogWrite != null && qError.Count > 0 && Interlocked.Increment(ref iErrorWrite) == 1)
+            WriteLogFiles();
     }
 
     public static void StopErrorWrite()
