@@ -2,7 +2,6 @@ namespace FML.Scan
 {
     using FSTPL.Charting;
     using FSTPL.Charting.DataProvider;
-    using System.Runtime.CompilerServices;
 
     public class FBC : FormulaBase
     {
@@ -18,7 +17,7 @@ namespace FML.Scan
             base.DataProvider = DP;
             // Open equals high and low equals close, so there are no shadows, and the drop from
             // open must exceed 5% of the open, e.g. O=100, C=94 gives 0.06.
-            FormulaData[] result = new FormulaData[] { (base.O == base.H) & ((base.L == base.C) & ((base.O - base.C) / base.O > ((FormulaData) 0.05))) };
+            FormulaData[] result = new FormulaData[] { (base.O == base.H) & ((base.L == base.C) & ((base.O - base.C) / base.O > 0.05)) };
             return new FormulaPackage(result, "");
         }
 

@@ -2,7 +2,6 @@ namespace FML.Scan
 {
     using FSTPL.Charting;
     using FSTPL.Charting.DataProvider;
-    using System.Runtime.CompilerServices;
 
     public class HRC : FormulaBase
     {
@@ -18,7 +17,7 @@ namespace FML.Scan
             base.DataProvider = DP;
             // Open equals low and high equals close, so there are no shadows, and the rise must
             // exceed 5% of the open, e.g. O=100, C=106 gives 0.06.
-            FormulaData[] result = new FormulaData[] { (base.O == base.L) & ((base.H == base.C) & ((base.C - base.O) / base.O > ((FormulaData) 0.05))) };
+            FormulaData[] result = new FormulaData[] { (base.O == base.L) & ((base.H == base.C) & ((base.C - base.O) / base.O > 0.05)) };
             return new FormulaPackage(result, "");
         }
 

@@ -2,7 +2,6 @@ namespace FML.Scan
 {
     using FSTPL.Charting;
     using FSTPL.Charting.DataProvider;
-    using System.Runtime.CompilerServices;
 
     public partial class MAC : FormulaBase
     {
@@ -21,7 +20,7 @@ namespace FML.Scan
             base.DataProvider = DP;
             // Close above the simple MA is true. XOR with IsLess inverts the result, so IsLess=1
             // flags a close at or below the average.
-            FormulaData[] result = new FormulaData[] { ((base.C > MA(base.C, this.N)) ^ ((FormulaData) this.ISLESS)) };
+            FormulaData[] result = new FormulaData[] { (base.C > MA(base.C, this.N)) ^ this.ISLESS };
             return new FormulaPackage(result, "");
         }
 

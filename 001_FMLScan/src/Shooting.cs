@@ -2,7 +2,6 @@ namespace FML.Scan
 {
     using FSTPL.Charting;
     using FSTPL.Charting.DataProvider;
-    using System.Runtime.CompilerServices;
 
     public class Shooting : FormulaBase
     {
@@ -18,7 +17,7 @@ namespace FML.Scan
             base.DataProvider = DP;
             // Body size |O-C| as a fraction of the close must be 0 to 2%, e.g. O=10.1, C=10 gives
             // 0.01. The upper shadow (high above the body top) must also exceed the lower shadow.
-            FormulaData[] result = new FormulaData[] { BETWEEN((ABS((base.O - base.C)) / base.C), (FormulaData) 0.0, (FormulaData) 0.02) & ((base.H - MAX(base.O, base.C)) > (MIN(base.C, base.O) - base.L)) };
+            FormulaData[] result = new FormulaData[] { BETWEEN(ABS(base.O - base.C) / base.C, 0.0, 0.02) & ((base.H - MAX(base.O, base.C)) > (MIN(base.C, base.O) - base.L)) };
             return new FormulaPackage(result, "");
         }
 
