@@ -103,7 +103,6 @@ internal class clsErrorWrite
                     Thread.Sleep(5);
                     qError.Dequeue();
                 }
-                LogWrite.Close();
             }
         }
         catch (Exception ex)

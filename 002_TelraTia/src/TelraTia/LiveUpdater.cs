@@ -108,8 +108,8 @@ namespace TelraTia
                     richTextBox1.Refresh();System.Windows.Forms.Application.DoEvents();
 
                     #region [ Close Running Process ]
-                    Process[] p1 = Process.GetProcesses();
-                    foreach (Process p in p1)
+                    Process[] processes = Process.GetProcesses();
+                    foreach (Process p in processes)
                     {
                         if (p.ProcessName.ToLower() == Path.GetFileNameWithoutExtension(sRestartExeName).ToLower()) p.Kill();
                     }
@@ -159,7 +159,6 @@ namespace TelraTia
                 zipinputstream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(sFileWithFullPath));
 
                 ICSharpCode.SharpZipLib.Zip.ZipEntry ent;                
-                string sFlag = string.Empty;
                 while ((ent = zipinputstream.GetNextEntry()) != null)
                 {
                     string directoryName = sDir;
@@ -179,14 +178,14 @@ namespace TelraTia
                         pathToCreate = Path.GetFullPath(pathToCreate);
                         if (!pathToCreate.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
                             continue;
-                        string directoryNamez = Path.GetDirectoryName(pathToCreate);
-                        if (!Directory.Exists(directoryNamez))
-                            Directory.CreateDirectory(directoryNamez);
+                        string entryDirectory = Path.GetDirectoryName(pathToCreate);
+                        if (!Directory.Exists(entryDirectory))
+                            Directory.CreateDirectory(entryDirectory);
 
                         streamWriter = System.IO.File.Create(pathToCreate);
 
                         int size = 5048;
-                        byte[] data = new byte[5048];
+                        byte[] data = new byte[size];
                         while (true)
                         {
                             size = zipinputstream.Read(data, 0, data.Length);
@@ -294,7 +293,7 @@ namespace TelraTia
         }
         #endregion
 
-        private void LiveUpdator_Load(object sender, EventArgs e)
+        private void LiveUpdater_Click(object sender, EventArgs e)
         {
             
         }
@@ -309,7 +308,7 @@ namespace TelraTia
             Environment.Exit(0);
         }
 
-        #region [ Cancel ]
+        #region [ Dispose ]
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -380,7 +379,7 @@ this.buttonAdv1.Click += new System.EventHandler(this.btn_Close_Click);
             this.Name = "LiveUpdater";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Software Updater";
-this.Click += new System.EventHandler(this.LiveUpdator_Load);
+this.Click += new System.EventHandler(this.LiveUpdater_Click);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
